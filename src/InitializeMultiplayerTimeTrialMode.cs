@@ -213,6 +213,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
         }
 
         StartCoroutine(refreshSupply());
+        StartCoroutine(refreshPortal());
     }
 
     private void hideCone()
@@ -610,6 +611,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
             color.r = PlayerPrefsWrapper.GetFloat("NeonColor_r", 1f);
             color.g = PlayerPrefsWrapper.GetFloat("NeonColor_g", 1f);
             color.b = PlayerPrefsWrapper.GetFloat("NeonColor_b", 1f);
+            neon.light.color = color;
         }
         init();
         
@@ -1459,6 +1461,26 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
     
 
     public void updateRallyRank(){
+        if (!enabled || rankObjectRally == null)
+            return;
+        List<RankBoard.RankedPlayer> listOfPlayers = new List<RankBoard.RankedPlayer>();
+        foreach (PhotonPlayer p in PhotonNetwork.playerList.Where(x => x.customProperties.ContainsKey("rallytime") && (double)x.customProperties["rallytime"] > 0).OrderBy(x => (double)x.customProperties["rallytime"]))
+        {
+            RankBoard.RankedPlayer rp = new RankBoard.RankedPlayer();
+            rp.player = p;
+            rp.rank = listOfPlayers.Count + 1;
+            listOfPlayers.Add(rp);
+        }
+        if (listOfPlayers.Count > 0)
+        {
+            if (carMain == null || !carMain.gamePaused)
+            {
+                rankObjectRally.gameObject.SetActive(true);
+            }
+            rankObjectRally.GetComponent<RankBoard>().RefreshBoardWith("Rally Time", listOfPlayers, false, false);
+        }else{
+            rankObjectRally.gameObject.SetActive(false);
+        }
     }
 
     public void updateRankLabel()
@@ -1759,6 +1781,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                 double minusone = 0;
 
                 photonView.RPC("updateRallyTime", PhotonTargets.AllBuffered, PhotonNetwork.player, minusone);
+                if (!isWatcher) SpawnRaceTimer();
 
                 countLabel.gameObject.SetActiveRecursively(false);  
                 coneIcon.SetActive(false);
@@ -2586,7 +2609,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
 
         
 
-        GuiManager gui = FindObjectOfType(typeof(GuiManager)) as GuiManager;
+        GUIManager gui = FindObjectOfType(typeof(GUIManager)) as GUIManager;
 
        
         if (player == PhotonNetwork.player)

@@ -297,13 +297,13 @@ public class InitializeTimeTrialMode : MonoBehaviour {
 		
 		// setup neon colors
 		Transform neon = playerCar.transform.FindChild("Neon");
-		// The colour is read into a local variable only and is never applied to the light.
 		if (neon != null && neon.light != null) {
 			Color neonColor;
 			neonColor.a = PlayerPrefsWrapper.GetFloat("NeonColor_a", 1);
 			neonColor.r = PlayerPrefsWrapper.GetFloat("NeonColor_r", 1);
 			neonColor.g = PlayerPrefsWrapper.GetFloat("NeonColor_g", 1);
 			neonColor.b = PlayerPrefsWrapper.GetFloat("NeonColor_b", 1);
+			neon.light.color = neonColor;
 		}
 	}
 	
@@ -481,9 +481,7 @@ public class InitializeTimeTrialMode : MonoBehaviour {
 
         // Select Level
         currentDifficulty = PlayerPrefsWrapper.GetString("gameDifficulty", "Easy");
-        // The menu high score key is per scene and difficulty, for example "Desert_ConeEasyCount".
-        // showGameOver saves the record under a different key built from gameLogicType, so the two
-        // can disagree.
+        // The high score key is per scene and difficulty, for example "Desert_ConeEasyCount".
         string prefKey = Application.loadedLevelName + "_Cone" + currentDifficulty + "Count";
         int highestScore = PlayerPrefsWrapper.GetInt(prefKey, 0);
         highScoreLabel.text = "Highest Score: " + highestScore;
@@ -860,7 +858,7 @@ public class InitializeTimeTrialMode : MonoBehaviour {
 				// collect side of cone, make a fire drift
 				string xCast = calculateAngle(player.lastConeTransform, player.transform);
 				if (xCast == "Side") {
-					player.gameObject.SendMessage("FireToggle", SendMessageOptions.DontRequireReceiver);
+					player.gameObject.SendMessage("fireToggle", SendMessageOptions.DontRequireReceiver);
 					GameData.FireDrift();
 				}
 			}
@@ -933,7 +931,7 @@ public class InitializeTimeTrialMode : MonoBehaviour {
 				// collect side of cone, make a fire drift
 				string xCast = calculateAngle(player.lastConeTransform, player.transform);
 				if (xCast == "Side") {
-					player.gameObject.SendMessage("FireToggle", SendMessageOptions.DontRequireReceiver);
+					player.gameObject.SendMessage("fireToggle", SendMessageOptions.DontRequireReceiver);
 					GameData.FireDrift();
 				}
 			}
@@ -1155,8 +1153,7 @@ public class InitializeTimeTrialMode : MonoBehaviour {
 
         float currentTime = Time.time;
         // The countdown takes off one whole second at each tick of at least 1 s, independent of
-        // frame rate. Because lastTime restarts from now, any overshoot beyond 1 s is lost on each
-        // tick.
+        // frame rate. lastTime moves on by whole seconds, so ticks stay on whole seconds from the start.
         float elapsedTime = currentTime - lastTime;
 
         totalTime = Time.time - startTime;
@@ -1173,7 +1170,7 @@ public class InitializeTimeTrialMode : MonoBehaviour {
             }
             timeLeftLabel.text = s_color + min + ":" + sec;
 
-            lastTime = Time.time;
+            lastTime += 1f;
         }
 
         if (lastDonut > 0)
@@ -1287,9 +1284,9 @@ public class InitializeTimeTrialMode : MonoBehaviour {
 
         string gameLogicType = PlayerPrefsWrapper.GetString("gameLogicType");
 		string gameDifficulty = PlayerPrefsWrapper.GetString("gameDifficulty", "Easy");
-        string prefKey = Application.loadedLevelName + "_" + gameLogicType + "_" + gameDifficulty;
+        string prefKey = Application.loadedLevelName + "_Cone" + gameDifficulty + "Count";
         int highestScore = PlayerPrefsWrapper.GetInt(prefKey, 0);
-        // The record is only raised, never lowered. The key is scene_logicType_difficulty.
+        // The record is only raised, never lowered. The key is the one Start and ResetTimer show.
         if (highestScore < playerRigid.ConeCollected)
         {
             highestScore = playerRigid.ConeCollected;

@@ -1,0 +1,5 @@
+// The player's choices for the driver.
+public static class DriverCustomizer
+{
+    public static string DriverBodyTexture => PlayerPrefsWrapper.GetString("driver_body_texture", "standardbody");
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// What the build says about the game.
+public static class GameConfig
+{
+    public static string bundleIdentifier => Application.bundleIdentifier;
+}
