@@ -83,7 +83,8 @@ public static class Game
 			break;
 		case "touch":
 			GameObject car = w.Count > 1 ? GameObject.Find(w[1]) : PlayerCar;
-			NextCone.SendMessage("OnTriggerEnter", car.GetComponent<Collider>());
+			// a hidden cone's trigger is off
+			if (NextCone.GetComponent<Collider>().enabled) NextCone.SendMessage("OnTriggerEnter", car.GetComponent<Collider>());
 			break;
 		case "turn":
 			float deg = F(w[1]);

@@ -1153,7 +1153,8 @@ public class InitializeTimeTrialMode : MonoBehaviour {
 
         float currentTime = Time.time;
         // The countdown takes off one whole second at each tick of at least 1 s, independent of
-        // frame rate. lastTime moves on by whole seconds, so ticks stay on whole seconds from the start.
+        // frame rate. lastTime keeps the part of the second past the tick, so ticks stay on whole
+        // seconds from the start.
         float elapsedTime = currentTime - lastTime;
 
         totalTime = Time.time - startTime;
@@ -1170,7 +1171,7 @@ public class InitializeTimeTrialMode : MonoBehaviour {
             }
             timeLeftLabel.text = s_color + min + ":" + sec;
 
-            lastTime += 1f;
+            lastTime = currentTime - elapsedTime % 1f;
         }
 
         if (lastDonut > 0)
