@@ -56,18 +56,24 @@ public class RelayGUIInput : MonoBehaviour {
 		effectsButton.SetActive(true);
 	}
 
+	// a boost is used only while some of what was bought is left
+	bool hasLeft(string bought, string consumed, int used) {
+		return PlayerPrefsWrapper.GetInt(bought) - PlayerPrefsWrapper.GetInt(consumed) - used > 0;
+	}
+
 	// NOS button
 	public void UseNos() {
-		consumedNos++;
+		if (hasLeft("NOS", "ConsumedNos", consumedNos)) consumedNos++;
 	}
 
 	// smoke button
 	public void UseSmoke() {
-		consumedSmoke++;
+		if (hasLeft("SMOKE", "ConsumedSmoke", consumedSmoke)) consumedSmoke++;
 	}
 
 	// an effect button: the effect goes on the next cone, one at a time
 	public void UseEffect(string effect) {
+		if (!hasLeft("EFFECT", "ConsumedEffect", consumedEffect)) return;
 		consumedEffect++;
 		effectsButton.SetActive(false);
 		gameObject.SendMessage(NetworkLobby.IsMultiplayer() ? "SetMyEffect" : "ShowEffect", effect, SendMessageOptions.RequireReceiver);

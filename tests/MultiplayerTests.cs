@@ -158,6 +158,7 @@ public class MultiplayerTests
 	public void StuntsEffectsButtonsXpAndPause()
 	{
 		Play.Multiplayer();
+		PlayerPrefs.SetInt("EFFECT", 1); // the test's own purchase
 		Play.Do("wait 1", "msg GameManager StartMultiGame", "join Bob", "turn 360 2");
 		Assert.Equal(new[] { "x1", "car360" }, new[] { Play.Text("StyleText"), Play.Text("StyleIcon") });
 		Assert.Equal("10XP", Play.Text("Xpcount"));

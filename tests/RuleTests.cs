@@ -34,13 +34,17 @@ public class RuleTests
 	}
 
 	[Fact]
-	public void BoostsUsedBeyondWhatWasBoughtAreNotSaved()
+	public void BoostsWorkOnlyWithinWhatWasBoughtAndMoreIsNotSaved()
 	{
 		Play.TimeTrial();
 		PlayerPrefs.SetInt("NOS", 1); // the test's own purchase
-		Play.Do("wait 5.1", "msg GameManager UseNos", "msg GameManager UseNos", "msg GameManager UseSmoke", "wait 31");
+		Play.Do("wait 5.1", "msg GameManager UseNos", "msg GameManager UseNos", "msg GameManager UseSmoke", "msg GameManager UseEffect tnt");
+		RelayGUIInput relay = RelayGUIInput.instance;
+		Assert.Equal(new[] { 1, 0, 0 }, new[] { relay.consumedNos, relay.consumedSmoke, relay.consumedEffect });
+		Assert.Null(GameObject.Find("tnt(Clone)"));
+		relay.consumedNos = 2; // more than was bought
+		Play.Do("wait 31");
 		Assert.Equal(0, PlayerPrefs.GetInt("ConsumedNos"));
-		Assert.Equal(0, PlayerPrefs.GetInt("ConsumedSmoke"));
 	}
 
 	[Theory]

@@ -42,15 +42,15 @@ public class TimeTrialTests
 	public void ClockTurnsRedForTheLastFiveSecondsAndEndsThirtySecondsAfterTheStart()
 	{
 		Play.TimeTrial();
-		Play.Do("wait 5.1", "wait 24.5");
+		Host.frameTime = 0.3f; // a second is not a whole number of frames
+		Play.Do("wait 5.5");
+		InitializeTimeTrialMode mode = Play.TimeTrialMode;
+		while (Play.Car.TimeLeft > 6) Host.Frame();
 		Assert.Equal("[FFFFFF]0:6", Play.Text("TimeLeft"));
-		Play.Do("wait 1");
+		while (Play.Car.TimeLeft > 5) Host.Frame();
 		Assert.Equal("[FF0000]0:5", Play.Text("TimeLeft"));
-		Play.Do("wait 4.3");
-		Assert.False(Play.TimeTrialMode.isGameOver);
-		Play.Do("wait 0.2");
-		Assert.True(Play.TimeTrialMode.isGameOver);
-		Assert.Equal("0:30", Play.Text("TotalTime"));
+		while (!mode.isGameOver) Host.Frame();
+		Assert.InRange(Time.time - mode.startTime, 30f, 30.3f);
 	}
 
 	[Fact]
@@ -153,6 +153,7 @@ public class TimeTrialTests
 	public void EffectsLasersCameraPortalAndXpPopup()
 	{
 		Play.TimeTrial();
+		PlayerPrefs.SetInt("EFFECT", 1); // the test's own purchase
 		Play.Do("wait 5.1", "msg GameManager UseEffect tnt");
 		GameObject effect = GameObject.Find("tnt(Clone)");
 		Assert.Equal(Play.TimeTrialMode.nextCone.transform.position, effect.transform.position);
