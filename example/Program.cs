@@ -14,8 +14,16 @@ public static class Program
 		while ((line = Console.ReadLine()) != null)
 		{
 			Console.WriteLine("> " + line);
-			string shown = Game.Do(line);
-			if (shown.Length > 0) Console.WriteLine(shown);
+			try
+			{
+				string shown = Game.Do(line);
+				if (shown.Length > 0) Console.WriteLine(shown);
+			}
+			catch (Exception ex)
+			{
+				// a command that does not fit this level (no such object, no cone, no car)
+				Console.WriteLine("ERROR: " + line + ": " + ex.Message);
+			}
 		}
 	}
 }
