@@ -1461,7 +1461,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
     
 
     public void updateRallyRank(){
-        if (!enabled || rankObjectRally == null)
+        if (!enabled)
             return;
         List<RankBoard.RankedPlayer> listOfPlayers = new List<RankBoard.RankedPlayer>();
         foreach (PhotonPlayer p in PhotonNetwork.playerList.Where(x => x.customProperties.ContainsKey("rallytime") && (double)x.customProperties["rallytime"] > 0).OrderBy(x => (double)x.customProperties["rallytime"]))
