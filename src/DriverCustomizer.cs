@@ -1,5 +1,8 @@
 // The player's choices for the driver.
 public static class DriverCustomizer
 {
-    public static string DriverBodyTexture => PlayerPrefsWrapper.GetString("driver_body_texture", "standardbody");
+    public static string DriverBodyTexture
+    {
+        get { return PlayerPrefsWrapper.GetString("driver_body_texture", "standardbody"); }
+    }
 }

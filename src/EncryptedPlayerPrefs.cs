@@ -7,13 +7,14 @@ using UnityEngine;
 public static class EncryptedPlayerPrefs
 {
     static readonly byte[] secret = SHA256.HashData(Encoding.UTF8.GetBytes("EncryptedPlayerPrefs/v0"));
-    static readonly byte[] iv = secret[..16];
+    static readonly byte[] iv = new byte[16]; // the secret's first 16 bytes, copied in CreateAes
     static readonly Aes aes = CreateAes();
 
     static Aes CreateAes()
     {
         Aes a = Aes.Create();
         a.Key = secret;
+        Array.Copy(secret, iv, iv.Length);
         return a;
     }
 

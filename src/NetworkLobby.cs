@@ -31,7 +31,7 @@ public class NetworkLobby : Photon.MonoBehaviour
     // "racers" and "watchers": how many of the room's players race and watch
     public static void calculateRoomProperties(ref ExitGames.Client.Photon.Hashtable props)
     {
-        int watchers = PhotonNetwork.playerList.Count(p => p.customProperties["watcher"] is true);
+        int watchers = PhotonNetwork.playerList.Count(p => p.customProperties.ContainsKey("watcher") && (bool)p.customProperties["watcher"]);
         props["racers"] = PhotonNetwork.playerList.Length - watchers;
         props["watchers"] = watchers;
     }
@@ -39,13 +39,13 @@ public class NetworkLobby : Photon.MonoBehaviour
     // the room's players by score, lowest first: the last is the leader
     public List<PhotonPlayer> GetRanking()
     {
-        return PhotonNetwork.playerList.OrderBy(p => p.customProperties["score"] is int s ? s : 0).ToList();
+        return PhotonNetwork.playerList.OrderBy(p => p.customProperties.ContainsKey("score") ? (int)p.customProperties["score"] : 0).ToList();
     }
 
     // the room's players by their last "ServerTime", freshest first; those without one last
     public PhotonPlayer[] GetPlayersSortedByServersTimes()
     {
-        return PhotonNetwork.playerList.OrderByDescending(p => p.customProperties["ServerTime"] is long t ? t : long.MinValue).ToArray();
+        return PhotonNetwork.playerList.OrderByDescending(p => p.customProperties.ContainsKey("ServerTime") ? (long)p.customProperties["ServerTime"] : long.MinValue).ToArray();
     }
 
     // ms: the time server's time at the last fetch plus the time run since
@@ -58,7 +58,10 @@ public class NetworkLobby : Photon.MonoBehaviour
         }
     }
 
-    public static long ServerTimeSeconds => ServerTime / 1000;
+    public static long ServerTimeSeconds
+    {
+        get { return ServerTime / 1000; }
+    }
 
     // the time server here is this machine's clock
     static void FetchServerTime()

@@ -7,7 +7,16 @@ public class NumberPlateSetter : MonoBehaviour
     public string code;
     public string number;
 
-    public static string player_Area_plate => PlayerPrefsWrapper.GetString("plate_area", "A");
-    public static string player_code_plate => PlayerPrefsWrapper.GetString("plate_code", "1");
-    public static string player_number_plate => PlayerPrefsWrapper.GetString("plate_number", "1234");
+    public static string player_Area_plate
+    {
+        get { return PlayerPrefsWrapper.GetString("plate_area", "A"); }
+    }
+    public static string player_code_plate
+    {
+        get { return PlayerPrefsWrapper.GetString("plate_code", "1"); }
+    }
+    public static string player_number_plate
+    {
+        get { return PlayerPrefsWrapper.GetString("plate_number", "1234"); }
+    }
 }

@@ -9,7 +9,6 @@ public static class PlayerPrefsWrapper
     public static int GetInt(string key) { return PlayerPrefs.GetInt(key, 0); }
     public static int GetInt(string key, int defaultValue) { return PlayerPrefs.GetInt(key, defaultValue); }
 
-    public static float GetFloat(string key) { return PlayerPrefs.GetFloat(key, 0f); }
     public static float GetFloat(string key, float defaultValue) { return PlayerPrefs.GetFloat(key, defaultValue); }
 
     public static void SetInt(string key, int value) { PlayerPrefs.SetInt(key, value); }

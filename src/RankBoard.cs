@@ -15,8 +15,6 @@ public class RankBoard : MonoBehaviour {
 	public UILabel titleLabel;
 	public UILabel[] rows;
 	public string valueKey = "score"; // the player property a row shows
-	public bool isLive;
-	public bool hasOtherBoard;
 
 	public void Clear() {
 		Show(string.Empty, new List<string>());
@@ -24,8 +22,6 @@ public class RankBoard : MonoBehaviour {
 
 	// room players; rows in the order given
 	public void RefreshBoardWith(string title, List<RankedPlayer> players, bool isLive, bool hasOtherBoard) {
-		this.isLive = isLive;
-		this.hasOtherBoard = hasOtherBoard;
 		List<string> lines = new List<string>();
 		foreach (RankedPlayer p in players) {
 			// a missing property reads as null and shows as nothing
@@ -36,7 +32,6 @@ public class RankBoard : MonoBehaviour {
 
 	// the player and the AI cars, already ranked
 	public void RefreshBoardWith(string title, FollowCone.AIPlayerInfo[] players, bool isLive) {
-		this.isLive = isLive;
 		List<string> lines = new List<string>();
 		for (int i = 0; i < players.Length; i++) {
 			lines.Add((i + 1) + ". " + players[i].name + " " + players[i].cones);

@@ -20,11 +20,6 @@ public class PhotonView : MonoBehaviour
     {
         if (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered)
             PhotonServer.buffered.Add((PhotonNetwork.player, this, methodName, parameters));
-        if (target == PhotonTargets.MasterClient)
-        {
-            RPC(methodName, PhotonNetwork.masterClient, parameters);
-            return;
-        }
         bool all = target == PhotonTargets.All || target == PhotonTargets.AllBuffered;
         if (!all || PhotonNetwork.playerList.Length > 1)
             PhotonServer.Send(this, "others", methodName, parameters);

@@ -51,7 +51,6 @@ public class MonoBehaviour : Behaviour
 
     public void Invoke(string methodName, float time) => Host.StartRoutine(this, Later(methodName, time), methodName, true);
     public void CancelInvoke(string methodName) => Host.Stop(this, methodName, true);
-    public void CancelInvoke() => Host.Stop(this, null, true);
 
     IEnumerator Later(string methodName, float time)
     {

@@ -110,7 +110,6 @@ public struct RaycastHit
 public static class Physics
 {
     public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
 }
 
 public struct LayerMask
@@ -131,7 +130,5 @@ public static class PlayerPrefs
     public static void SetString(string key, string value) => prefs[key] = value;
     public static void SetInt(string key, int value) => prefs[key] = value;
     public static void SetFloat(string key, float value) => prefs[key] = value;
-    public static bool HasKey(string key) => prefs.ContainsKey(key);
     public static void DeleteAll() => prefs.Clear();
-    public static void Save() { }
 }

@@ -134,7 +134,7 @@ public static class Host
     internal static void Stop(MonoBehaviour m, string name, bool invoke)
     {
         foreach (Coroutine c in routines)
-            if ((object)c.owner == m && c.invoke == invoke && (name == null || c.name == name)) c.done = true;
+            if ((object)c.owner == m && c.invoke == invoke && c.name == name) c.done = true;
     }
 
     internal static void StopInactive()

@@ -22,7 +22,6 @@ public struct Vector3
     public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
     public void Normalize() => this = normalized;
 
-    public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 
@@ -57,19 +56,12 @@ public struct Quaternion
 
     // Turns z first, then x, then y.
     public static Quaternion Euler(float x, float y, float z) => Axis(Vector3.up, y) * Axis(Vector3.right, x) * Axis(Vector3.forward, z);
-    public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
     public static Quaternion Inverse(Quaternion rotation) => Of(N.Quaternion.Inverse(rotation.Num));
     public static Quaternion operator *(Quaternion a, Quaternion b) => Of(a.Num * b.Num);
     public static Vector3 operator *(Quaternion q, Vector3 v)
     {
         N.Vector3 r = N.Vector3.Transform(v.Num, q.Num);
         return new Vector3(r.X, r.Y, r.Z);
-    }
-
-    public static float Angle(Quaternion a, Quaternion b)
-    {
-        double d = Math.Abs(a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w);
-        return d > 1 - 1e-6 ? 0 : (float)(Math.Acos(d) * 360 / Math.PI);
     }
 
     public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
@@ -134,7 +126,6 @@ public struct Color
     public static Color red => new Color(1, 0, 0);
     public static Color green => new Color(0, 1, 0);
     public static Color white => new Color(1, 1, 1);
-    public static Color black => new Color(0, 0, 0);
 }
 
 public struct Color32
