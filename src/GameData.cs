@@ -28,11 +28,16 @@ public class GameData
     static readonly List<string> items = new List<string>(); // an item's ID is its index here
 
     SessionV0 session; // the one being played
+    SessionV0 next = new SessionV0(); // what comes between sessions, kept for the next one
     readonly List<SessionV0> finished = new List<SessionV0>(); // waiting for upload
 
     public static void SessionStarted(SessionV0.GameMode mode, SessionV0.GameDifficulty difficulty)
     {
-        Current.session = new SessionV0 { mode = mode, difficulty = difficulty, startTime = Time.realtimeSinceStartup };
+        Current.session = Current.next;
+        Current.session.mode = mode;
+        Current.session.difficulty = difficulty;
+        Current.session.startTime = Time.realtimeSinceStartup;
+        Current.next = new SessionV0();
     }
 
     public static void SessionFinished()
@@ -74,15 +79,15 @@ public class GameData
         return string.Format(CultureInfo.InvariantCulture, "({0:0.#}, {1:0.#}, {2:0.#})", p.x, p.y, p.z);
     }
 
-    // adds the event to the session and its XP; events outside a session are not kept
+    // adds the event and its XP to the session, or between sessions to the next one
     static void Record(string name, string detail)
     {
         GameData data = Current;
-        if (data.session == null) return;
-        data.session.events.Add(detail == null ? name : name + " " + detail);
+        SessionV0 s = data.session != null ? data.session : data.next;
+        s.events.Add(detail == null ? name : name + " " + detail);
         int xp;
         if (!xpTable.TryGetValue(name, out xp)) return;
-        data.session.xp += xp;
+        s.xp += xp;
         if (data.OnAddXP != null) data.OnAddXP(data, (object)xp);
     }
 }

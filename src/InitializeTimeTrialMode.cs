@@ -1314,8 +1314,10 @@ public class InitializeTimeTrialMode : MonoBehaviour {
         gameOverCountLabel.text = ": " + playerRigid.ConeCollected;
         countLabel.gameObject.SetActiveRecursively(false);
         gameOverCountLabel.gameObject.SetActiveRecursively(true);
-        int totalMin = (int)totalTime / 60;
-        int totalSec = (int)totalTime % 60;
+        // The game ends on a tick, a whole number of seconds after the start: rounding keeps the
+        // game time's float error from taking a second off.
+        int totalMin = (int)(totalTime + 0.5f) / 60;
+        int totalSec = (int)(totalTime + 0.5f) % 60;
         int totalMilsec = (int)(totalTime * 100) % 100;
         totalTimeLabel.text = totalMin + ":" + totalSec;
         totalTimeLabel.gameObject.SetActiveRecursively(true);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// A ranking board: a title and one row a player, "rank. name value".
@@ -20,10 +21,10 @@ public class RankBoard : MonoBehaviour {
 		Show(string.Empty, new List<string>());
 	}
 
-	// room players; rows in the order given
+	// room players; rows by their rank, rank 1 on top
 	public void RefreshBoardWith(string title, List<RankedPlayer> players, bool isLive, bool hasOtherBoard) {
 		List<string> lines = new List<string>();
-		foreach (RankedPlayer p in players) {
+		foreach (RankedPlayer p in players.OrderBy(x => x.rank)) {
 			// a missing property reads as null and shows as nothing
 			lines.Add(p.rank + ". " + p.player.name + " " + p.player.customProperties[valueKey]);
 		}

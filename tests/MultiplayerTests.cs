@@ -51,7 +51,7 @@ public class MultiplayerTests
 		Assert.Equal(" : 1", Play.Text("Count"));
 		Assert.Equal(1, PhotonNetwork.player.customProperties["score"]);
 		Assert.Single(Play.Sent("ICollectTheCone2"));
-		Assert.Equal(new[] { "Free 4 All", "2. Bob ", "1. Player 1" }, Play.Rows(Play.MultiMode.rankObject));
+		Assert.Equal(new[] { "Free 4 All", "1. Player 1", "2. Bob " }, Play.Rows(Play.MultiMode.rankObject));
 		Assert.False(cone.GetComponent<Renderer>().enabled);
 		Play.Do("wait 1.2");
 		Assert.True(cone.GetComponent<Renderer>().enabled);
@@ -77,6 +77,7 @@ public class MultiplayerTests
 		Play.Do("wait 4");
 		Assert.False(Play.MultiMode.isGameOver); // the level was loaded again
 		Assert.Equal(0, Play.Player("Bob").customProperties["score"]);
+		Assert.Contains(Play.Session().events, e => e.StartsWith("LikeUsed")); // given after the last session
 	}
 
 	[Fact]

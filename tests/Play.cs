@@ -35,6 +35,14 @@ static class Play
 		return PhotonServer.sent.Where(s => s.method == method && s.to == to).Select(s => s.args).ToArray();
 	}
 
+	/// <summary>The session being played, ended now and uploaded.</summary>
+	public static SessionV0 Session()
+	{
+		GameData.SessionFinished();
+		GameData.Upload(null, null);
+		return GameServer.sessions.Last();
+	}
+
 	public static PhotonPlayer Player(string name) { return PhotonNetwork.playerList.First(p => p.name == name); }
 
 	public static string[] Rows(UIAnchor board)

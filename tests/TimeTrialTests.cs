@@ -28,14 +28,7 @@ public class TimeTrialTests
 		Assert.NotNull(Play.TimeTrialMode.nextCone);
 		Assert.Equal("[FFFFFF]0:30", Play.Text("TimeLeft"));
 		Assert.Equal("Highest Score: 7", Play.TimeTrialMode.highScoreLabel.text);
-		Assert.Equal(SessionV0.GameMode.DriftAttack, GameDataSession().mode);
-	}
-
-	static SessionV0 GameDataSession()
-	{
-		GameData.SessionFinished();
-		GameData.Upload(null, null);
-		return GameServer.sessions.Last();
+		Assert.Equal(SessionV0.GameMode.DriftAttack, Play.Session().mode);
 	}
 
 	[Fact]
@@ -124,7 +117,7 @@ public class TimeTrialTests
 	public void ContinueReloadsTheLevelAndTop10TogglesTheRows()
 	{
 		Play.TimeTrial();
-		Play.Do("wait 36");
+		Play.Do("wait 40");
 		Assert.Null(GameObject.Find("Top1"));
 		Play.Do("msg GameManager Top10");
 		Assert.NotNull(GameObject.Find("Top1"));
@@ -134,6 +127,8 @@ public class TimeTrialTests
 		Assert.Null(GameObject.Find("TutorialTimeTrial0")); // the tutorial shows once
 		Play.Do("wait 5.1");
 		Assert.Equal("[FFFFFF]0:30", Play.Text("TimeLeft"));
+		Play.Do("wait 31"); // the clock now starts at a later game time
+		Assert.Equal("0:30", Play.Text("TotalTime"));
 	}
 
 	[Fact]
