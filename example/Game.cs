@@ -6,6 +6,19 @@ using System.Linq;
 using System.Reflection;
 
 /// <summary>
+/// The remote players' clients in the multiplayer level: when it loads again (the room restarts),
+/// each sends its car again, as on joining.
+/// </summary>
+public class RemoteClients : MonoBehaviour
+{
+	void Start()
+	{
+		foreach (PhotonPlayer p in PhotonNetwork.playerList)
+			if (p != PhotonNetwork.player) Game.SendCar(p);
+	}
+}
+
+/// <summary>
 /// The host's part: writes the menu's choices to PlayerPrefs, loads the level, and plays the
 /// player's car, the buttons and the room server, one command a line.
 /// </summary>
@@ -27,6 +40,7 @@ public static class Game
 		PlayerPrefs.SetString("car_body_model", Get(o, "car", "LandCruiser"));
 		PlayerPrefs.SetString("gameDifficulty", Get(o, "difficulty", "Easy"));
 		PlayerPrefs.SetString("gameMode", Get(o, "mode", "Drift Attack"));
+		NetworkLobby.EnableSwitchMasterServer = !o.ContainsKey("no-master-switch");
 		if (!multi)
 		{
 			Host.LoadLevel(Level.TimeTrial);
@@ -111,6 +125,9 @@ public static class Game
 		case "leave":
 			PhotonServer.Leave(Player(w[1]));
 			break;
+		case "pause":
+			Host.Pause(true);
+			break;
 		case "rpc":
 			MethodInfo rpc = Method(InitializeMultiplayerTimeTrialMode.instance.gameObject, w[2]);
 			ParameterInfo[] ps = rpc.GetParameters();
@@ -127,16 +144,21 @@ public static class Game
 		return string.Empty;
 	}
 
-	/// <summary>A remote player enters the room; its client sends its car as spawnCar does.</summary>
+	/// <summary>A remote player enters the room; its client sends its car.</summary>
 	static void Join(string name, string club)
 	{
 		ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable();
 		props["ID"] = "id-" + name;
 		props["ServerTime"] = NetworkLobby.ServerTimeSeconds;
 		if (club != null) props["clubID"] = club;
-		PhotonPlayer p = PhotonServer.Join(name, props);
+		SendCar(PhotonServer.Join(name, props));
+	}
+
+	/// <summary>The remote player's client sends its car, as spawnCar does.</summary>
+	public static void SendCar(PhotonPlayer p)
+	{
 		Vector3 pos = new Vector3(p.ID * 5, 0, -20);
-		PhotonServer.Deliver(p, 2, "InstantiateRpc", p, name, "un", p.ID * 1000 + 1, "LandCruiser", pos, Quaternion.identity,
+		PhotonServer.Deliver(p, 2, "InstantiateRpc", p, p.name, "un", p.ID * 1000 + 1, "LandCruiser", pos, Quaternion.identity,
 			"A", "1", "1234", "standardbody", "standardhelmet", "theme1/HD/flags/flag_un", string.Empty, "LandCruiser", string.Empty);
 	}
 

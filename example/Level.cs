@@ -119,6 +119,7 @@ public static class Level
 	/// <summary>What both levels share. The mode script's fields are wired by name, as the scene file does.</summary>
 	static T BuildShared<T>() where T : MonoBehaviour
 	{
+		bool multi = typeof(T) == typeof(InitializeMultiplayerTimeTrialMode);
 		Obj("coneSpawnPoint", null);
 		Obj("carSpawnPoint", null).transform.position = new Vector3(0, 0, -30);
 		CamSmoothLookAtFromPos camLookAt = Add<CamSmoothLookAtFromPos>("Main Camera", null);
@@ -140,14 +141,15 @@ public static class Level
 		}
 
 		GameObject hud = Obj("HUD", null);
-		// The results stay outside the HUD, which game over hides.
+		// The results stay outside the HUD, which game over hides. The multiplayer script shows its
+		// buttons one by one (and never Continue), so they stay outside the results window there.
 		GameObject results = Obj("GameOverWindow", null);
 		Dictionary<string, object> fields = new Dictionary<string, object> {
 			{ "smLookAt", smLookAt }, { "camLookAt", camLookAt }, { "laserLookAtTarget", lasers },
 			{ "timeLeftLabel", Label("TimeLeft", hud) }, { "countLabel", Label("Count", hud) },
 			{ "timeIcon", Obj("TimeIcon", hud) }, { "coneIcon", Obj("ConeIcon", hud) }, { "gameOverWindow", results },
 			{ "highScoreLabel", Label("HighScore", results) }, { "totalTimeLabel", Label("TotalTime", results) },
-			{ "difficultyLabel", Label("Difficulty", results) }, { "continueButton", Add<UIImageButton>("Continue", results) },
+			{ "difficultyLabel", Label("Difficulty", results) }, { "continueButton", Add<UIImageButton>("Continue", multi ? null : results) },
 			{ "rankObject", Board("RankBoard", hud) }, { "styleGui", Add<TimedObject>("StyleBanner", hud) } };
 
 		TimedObject banner = (TimedObject)fields["styleGui"];
@@ -188,7 +190,7 @@ public static class Level
 		r.portalLabel = Label("PortalLabel", r.portalButton);
 		r.supplyProgress = r.supplyButton.AddComponent<ButtonProgress>();
 		r.portalProgress = r.portalButton.AddComponent<ButtonProgress>();
-		if (typeof(T) == typeof(InitializeMultiplayerTimeTrialMode)) manager.AddComponent<PhotonView>();
+		if (multi) manager.AddComponent<PhotonView>();
 		T mode = manager.AddComponent<T>();
 		foreach (KeyValuePair<string, object> f in fields) typeof(T).GetField(f.Key).SetValue(mode, f.Value);
 		return mode;
@@ -226,9 +228,9 @@ public static class Level
 		GameObject hud = GameObject.Find("HUD");
 		m.conePrefab = new GameObject[] { Resources.Load<GameObject>("ConeMulti") };
 		m.winnerLabel = Label("Winner", m.gameOverWindow);
-		m.restartButton = Add<UIImageButton>("Restart", m.gameOverWindow);
-		m.restartCountdown = Label("RestartCountdown", m.gameOverWindow);
-		m.resultLikeButton = Obj("LikeWinner", m.gameOverWindow);
+		m.restartButton = Add<UIImageButton>("Restart", null);
+		m.restartCountdown = Label("RestartCountdown", null);
+		m.resultLikeButton = Obj("LikeWinner", null);
 		m.startMultButton = Add<UIImageButton>("StartButton", null);
 		m.rankObject2 = Board("RankBoard2", hud);
 		m.rankObjectRally = Board("RallyBoard", hud);
@@ -236,5 +238,6 @@ public static class Level
 		m.multiTutorials = Tutorials("TutorialRace", 2);
 		m.freeModeTutorials = Tutorials("TutorialFree", 2);
 		m.spectatorTutorials = Tutorials("TutorialWatcher", 2);
+		Add<RemoteClients>("RemoteClients", null);
 	}
 }

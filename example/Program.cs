@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Starts a level as Unity would and plays the host's part: one command a line on standard input.
 /// dotnet run --project example -- timetrial|multiplayer [--car NAME] [--difficulty Easy|Medium|Hard]
-///   [--mode "Drift War"] [--name NAME] [--free] [--watcher] [--club ID]
+///   [--mode "Drift War"] [--name NAME] [--free] [--watcher] [--club ID] [--no-master-switch]
 /// </summary>
 public static class Program
 {

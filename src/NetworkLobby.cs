@@ -1,7 +1,5 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -63,10 +61,9 @@ public class NetworkLobby : Photon.MonoBehaviour
         get { return ServerTime / 1000; }
     }
 
-    // the time server here is this machine's clock
     static void FetchServerTime()
     {
-        fetchedTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        fetchedTime = TimeServer.GetTime();
         fetchedAt = Time.realtimeSinceStartup;
         timeFetched = true;
     }
@@ -77,11 +74,12 @@ public class NetworkLobby : Photon.MonoBehaviour
         yield return null;
     }
 
-    // stores this machine's region as the player's country when none is stored
+    // stores the country service's answer as the player's country when none is stored
     public static IEnumerator getMyCountry()
     {
-        if (EncryptedPlayerPrefs.GetString("Country", "") == "")
-            EncryptedPlayerPrefs.SetString("Country", RegionInfo.CurrentRegion.TwoLetterISORegionName.ToLowerInvariant());
+        string country = CountryService.GetCountry();
+        if (EncryptedPlayerPrefs.GetString("Country", "") == "" && !string.IsNullOrEmpty(country))
+            EncryptedPlayerPrefs.SetString("Country", country);
         yield break;
     }
 

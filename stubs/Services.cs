@@ -1,5 +1,8 @@
-// Stand-in for the ad, recording and sign-in services: a plain stand-in. Ads log what would show
-// (nothing was bought here, so ads show); nothing records; nobody is signed in.
+// Stand-in for the ad, recording, sign-in, time and country services: a plain stand-in. Ads log
+// what would show (nothing was bought here, so ads show); nothing records; nobody is signed in; the
+// time server's time is this machine's clock; the country is this machine's region.
+using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace GoogleMobileAds.Api
@@ -32,4 +35,20 @@ public static class GoogleAvatar
 {
     public static Texture2D image = null;
     public static bool imageIsDefault = true;
+}
+
+// The time server: this machine's clock, in ms since 1970 (UTC).
+public static class TimeServer
+{
+    public static long GetTime() { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+}
+
+// The country lookup: this machine's region as a two-letter code, none for the invariant region ("IV").
+public static class CountryService
+{
+    public static string GetCountry()
+    {
+        string region = RegionInfo.CurrentRegion.TwoLetterISORegionName;
+        return region == "IV" ? null : region.ToLowerInvariant();
+    }
 }

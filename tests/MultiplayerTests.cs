@@ -69,6 +69,7 @@ public class MultiplayerTests
 		Play.Do("wait 50");
 		Assert.Equal("Bob WINS!!!", Play.Text("Winner"));
 		Assert.NotNull(GameObject.Find("LikeWinner"));
+		Assert.NotNull(GameObject.Find("Restart")); // shown to the master
 		Assert.Equal(SessionV0.GameMode.MultiplayerMode, GameServer.sessions.Last().mode);
 		Play.Do("msg GameManager OnResultLike");
 		Assert.Single(Play.Sent("IGotLike", "Bob"));
@@ -77,7 +78,19 @@ public class MultiplayerTests
 		Play.Do("wait 4");
 		Assert.False(Play.MultiMode.isGameOver); // the level was loaded again
 		Assert.Equal(0, Play.Player("Bob").customProperties["score"]);
+		Assert.NotNull(GameObject.Find("Bob")); // his client sent his car again
 		Assert.Contains(Play.Session().events, e => e.StartsWith("LikeUsed")); // given after the last session
+	}
+
+	[Fact]
+	public void AWinnerWhoIsNotMasterGetsNoLikeRestartOrContinueButton()
+	{
+		Play.Multiplayer();
+		Play.Do("wait 1", "msg GameManager StartMultiGame", "join Bob", "rpc Bob updateTimer 100 Bob", "touch", "rpc Bob updateTimer 0 Bob", "wait 1");
+		Assert.Equal("Player WINS!!!", Play.Text("Winner"));
+		Assert.Null(GameObject.Find("LikeWinner"));
+		Assert.Null(GameObject.Find("Restart"));
+		Assert.Null(GameObject.Find("Continue"));
 	}
 
 	[Fact]
@@ -167,9 +180,10 @@ public class MultiplayerTests
 		Assert.Equal("tnt", Play.Sent("ICollectTheCone2")[0][2]);
 		Assert.Equal("Ready", Play.Text("SupplyLabel"));
 		Assert.Equal("Ready", Play.Text("PortalLabel"));
-		NetworkLobby.EnableSwitchMasterServer = false;
-		Host.Pause(true);
-		NetworkLobby.EnableSwitchMasterServer = true;
+		Play.Do("pause");
+		Assert.True(PhotonNetwork.inRoom); // master switching keeps the room
+		Play.Multiplayer("--no-master-switch");
+		Play.Do("wait 1", "pause");
 		Assert.False(PhotonNetwork.connected);
 	}
 }
