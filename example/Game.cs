@@ -54,6 +54,7 @@ public static class Game
 		if (o.ContainsKey("club")) me["clubID"] = o["club"];
 		PhotonServer.CreateRoom("Room1", room, name, me, 8);
 		Host.LoadLevel(Level.Multiplayer);
+		UnityEngine.Object.FindObjectOfType<RemoteClients>().enabled = false; // on the first load, join sends each car
 	}
 
 	static string Get(Dictionary<string, string> o, string key, string fallback)
