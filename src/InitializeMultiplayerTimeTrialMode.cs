@@ -526,7 +526,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                 string playerImage = PlayerPrefsWrapper.GetString("playerImage", string.Empty);
 
                 // sending my car details to the whole room
-                photonView.RPC("InstantiateRpc", PhotonTargets.OthersBuffered, PhotonNetwork.player, rigidPlayer.name, country, viewID,
+                photonView.RPC("InstantiateRpc", PhotonTargets.OthersBuffered, PhotonNetwork.player, name, country, viewID,
                 current_body_model, temp.transform.position, temp.transform.rotation,
                 NumberPlateSetter.player_Area_plate, NumberPlateSetter.player_code_plate, NumberPlateSetter.player_number_plate, body_texture, helmet_texture, flag_texture, texturesInfo,
                 selectedCar, playerImage);
@@ -554,6 +554,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
             if (playerCar.GetComponent<GravityPull>() == null)
                     playerCar.AddComponent<GravityPull>();
         }
+        Destroy(temp);
 
         int availableNos = PlayerPrefsWrapper.GetInt("NOS");
         int consumedNos = PlayerPrefsWrapper.GetInt("ConsumedNos");
@@ -1522,7 +1523,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                 List<RankBoard.RankedPlayer> list = data[rp.clubID];
                 list.Add(rp);
 
-                if(rp.clubID !="NO CLUB"){
+                if(rp.clubID !="NO CLUB" && list.Exists(x => x.player == PhotonNetwork.player)){
                     clubIdOfMe = rp.clubID;
                 }
             }
@@ -2718,7 +2719,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
         RacingSystem sys = FindObjectOfType(typeof(RacingSystem)) as RacingSystem;
         if (sys != null)
         {
-            sys.aiCars.Add(gameObject);
+            sys.aiCars.Add(go);
         }
         
         rigid.name = name;
@@ -2733,7 +2734,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
 
 
 
-        PrepareRacer prep = gameObject.GetComponentInChildren<PrepareRacer>();
+        PrepareRacer prep = go.GetComponentInChildren<PrepareRacer>();
         if (prep == null)
         {
             if (body_t.Contains("Driver"))

@@ -486,6 +486,10 @@ public class InitializeTimeTrialMode : MonoBehaviour {
         int highestScore = PlayerPrefsWrapper.GetInt(prefKey, 0);
         highScoreLabel.text = "Highest Score: " + highestScore;
 
+        // Read before the flyby: without one, StartTimetrialMode runs at once and needs it, and
+        // InitCameraFlyBy only sets isDriftWar when a PlayMakerProxy exists.
+        isDriftWar = (PlayerPrefsWrapper.GetString("gameMode") == "Drift War");
+
         // Camera flyby
         if (smLookAt != null) {
             smLookAt.target = playerCar.transform;
@@ -496,9 +500,6 @@ public class InitializeTimeTrialMode : MonoBehaviour {
         }
 
         playerName = PlayerPrefsWrapper.GetString("playerName", "Player");
-        // This is read again here because InitCameraFlyBy only sets isDriftWar when a
-        // PlayMakerProxy exists.
-        isDriftWar = (PlayerPrefsWrapper.GetString("gameMode") == "Drift War");
 
         if (rankObject != null)
         {

@@ -11,7 +11,7 @@ public class MultiplayerTests
 		Play.Multiplayer();
 		Play.Do("wait 1");
 		Assert.Equal("Player", Game.PlayerCar.name);
-		Assert.Single(Play.Sent("InstantiateRpc"));
+		Assert.Equal("Player", Assert.Single(Play.Sent("InstantiateRpc"))[1]); // the driver's name
 		Assert.Contains(PhotonServer.buffered, b => b.method == "InstantiateRpc");
 		Assert.Equal("id-Player", PhotonNetwork.room.customProperties["pid1"]);
 		Assert.Contains(Play.MultiMode.multiTutorials, t => t.activeSelf);

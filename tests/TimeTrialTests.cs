@@ -142,6 +142,11 @@ public class TimeTrialTests
 		Assert.Null(GameObject.Find("RankBoard"));
 		Play.Do("wait 1.1");
 		Assert.Equal(new[] { "", "1. AI1 2", "2. Player 1", "3. AI2 0" }, Play.Rows(Play.TimeTrialMode.rankObject));
+
+		Play.TimeTrial("--mode", "Drift War");
+		Play.TimeTrialMode.smLookAt = null; // no flyby: the clock starts at once
+		Play.Do("wait 0.1");
+		Assert.Equal("[FFFFFF]5:0", Play.Text("TimeLeft"));
 	}
 
 	[Fact]
