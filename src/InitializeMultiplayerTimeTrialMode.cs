@@ -154,7 +154,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
     private float lastTigerHits;
     private float lastDonut;
     private float watcherTime;
-    private int lastTimrLeft;
+    private int lastTimeLeft;
     private float lastTimeLeftChange;
     private int masterClientTimeLeft;
     private bool statsRegistered;
@@ -254,12 +254,12 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
         }
         NetworkRigidbody[] allCars = FindObjectsOfType(typeof(NetworkRigidbody)) as NetworkRigidbody[];
         NetworkRigidbody car = allCars.ToList().Find(x=> x.playerId.Equals(playerId) ); 
-        GameObject camerTimerIns = (GameObject)Instantiate(raceTimer);
-        camerTimerIns.name = "RaceTimer";
-        camerTimerIns.transform.SetParent(car.gameObject.transform);
-        camerTimerIns.transform.localPosition    = new Vector3(0f, 0f, raceTimerDistance);
-        camerTimerIns.transform.localScale       = Vector3.one;
-        camerTimerIns.transform.localRotation    = Quaternion.identity;
+        GameObject raceTimerIns = (GameObject)Instantiate(raceTimer);
+        raceTimerIns.name = "RaceTimer";
+        raceTimerIns.transform.SetParent(car.gameObject.transform);
+        raceTimerIns.transform.localPosition    = new Vector3(0f, 0f, raceTimerDistance);
+        raceTimerIns.transform.localScale       = Vector3.one;
+        raceTimerIns.transform.localRotation    = Quaternion.identity;
     }
 
 
@@ -570,7 +570,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                 GameObject nosModel = req.asset as GameObject;
                 if (nosModel != null)
                 {
-                    GameObject nosGo = (GameObject)Instantiate(nosModel) as GameObject;
+                    GameObject nosGo = (GameObject)Instantiate(nosModel);
                     nosGo.transform.parent = nosTank.transform;
                     nosGo.transform.localPosition = nosModel.transform.localPosition;
                     nosGo.transform.localScale = nosModel.transform.localScale;
@@ -757,14 +757,14 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
 			Destroy(cars);
 		}
 
-        PlayMakerProxy proxyProt = FindObjectOfType<PlayMakerProxy>();
-        if (proxyProt!=null)
+        PlayMakerProxy proxy = FindObjectOfType<PlayMakerProxy>();
+        if (proxy!=null)
         {
-            if(proxyProt.pauseButton!=null)
-                proxyProt.pauseButton.SetActive(false);
+            if(proxy.pauseButton!=null)
+                proxy.pauseButton.SetActive(false);
 
-            if (proxyProt.directorButton != null)
-                proxyProt.directorButton.SetActive(false);
+            if (proxy.directorButton != null)
+                proxy.directorButton.SetActive(false);
         }
 
 
@@ -782,7 +782,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
             }
             
             gameStarted = true;
-            if ((bool)PhotonNetwork.masterClient.customProperties["gameIsPlaying"]==true)
+            if ((bool)PhotonNetwork.masterClient.customProperties["gameIsPlaying"])
             {
                 StartCoroutine(fixCameraAndStart());
             }
@@ -1238,13 +1238,13 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
     }
 
     [RPC]
-    private void IHitHat(PhotonPlayer player, int s){
-         player.customProperties["hat"] = s;
+    private void IHitHat(PhotonPlayer player, int hatsOff){
+         player.customProperties["hat"] = hatsOff;
     }
 
     [RPC]
-    private void IHitSnowman(PhotonPlayer player, int s){
-         player.customProperties["snowman"] = s;
+    private void IHitSnowman(PhotonPlayer player, int snowmanBusted){
+         player.customProperties["snowman"] = snowmanBusted;
     }
 
     [RPC]
@@ -1607,7 +1607,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                 foreach (KeyValuePair<string, List<RankBoard.RankedPlayer>> entry in data)
                 {
                     if (entry.Key != clubIdOfMe){
-		                title2 = data.Count == 2 ? ( containsNC? "Lone Ranger": entry.Key ) : (containsNC? "Free 4 All":"Club Mix"); ;
+		                title2 = data.Count == 2 ? ( containsNC? "Lone Ranger": entry.Key ) : (containsNC? "Free 4 All":"Club Mix");
                         listOfPlayers2.AddRange(entry.Value);
                     }
                 }
@@ -1779,9 +1779,9 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
             string playerName = PlayerPrefsWrapper.GetString("playerName");
             if (isFreeMode)
             {
-                double minusone = 0;
+                double noRallyTime = 0;
 
-                photonView.RPC("updateRallyTime", PhotonTargets.AllBuffered, PhotonNetwork.player, minusone);
+                photonView.RPC("updateRallyTime", PhotonTargets.AllBuffered, PhotonNetwork.player, noRallyTime);
                 if (!isWatcher) SpawnRaceTimer();
 
                 countLabel.gameObject.SetActiveRecursively(false);  
@@ -1874,11 +1874,11 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
         PhotonNetwork.SetPlayerCustomProperties(props);
 
         if (PhotonNetwork.isMasterClient){
-            ExitGames.Client.Photon.Hashtable props2 = new ExitGames.Client.Photon.Hashtable();
-            props2["gameIsPlaying"] = true;
-            props2["sessionIsBlocked"] = false;
-            props2["sessionTime"] = (double)(NetworkLobby.ServerTime / 1000);
-            PhotonNetwork.room.SetCustomProperties(props2, NetworkLobby.UseWebRooms);
+            ExitGames.Client.Photon.Hashtable roomProps = new ExitGames.Client.Photon.Hashtable();
+            roomProps["gameIsPlaying"] = true;
+            roomProps["sessionIsBlocked"] = false;
+            roomProps["sessionTime"] = (double)(NetworkLobby.ServerTime / 1000);
+            PhotonNetwork.room.SetCustomProperties(roomProps, NetworkLobby.UseWebRooms);
         }
 		
         while (PlayerCar == null && !isWatcher)
@@ -1889,22 +1889,22 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
 			smLookAt.target = PlayerCar.transform;
 		}
         
-        PlayMakerProxy proxyProt = FindObjectOfType<PlayMakerProxy>();
-        if (proxyProt == null)
+        PlayMakerProxy proxy = FindObjectOfType<PlayMakerProxy>();
+        if (proxy == null)
             yield break;
 
-        proxyProt.isMulti = true;
+        proxy.isMulti = true;
 
-        proxyProt.storePlayerCar = PlayerCar;
+        proxy.storePlayerCar = PlayerCar;
         
         if (!isWatcher){
             CarAnimations carAnim = PlayerCar.GetComponentInChildren<CarAnimations>();
             if (carAnim != null){
-                proxyProt.AnimationObject = carAnim.gameObject;
+                proxy.AnimationObject = carAnim.gameObject;
             }
         }
         
-        proxyProt.StopFlyBy();
+        proxy.StopFlyBy();
     }
 
     public Vector3 getRandomConePos()
@@ -1982,7 +1982,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
     private void IAmMasterHere(PhotonPlayer sender)
     {
         Debug.Log("I am master here " + sender.name);
-        checkForTowMaster(sender);
+        checkForTwoMasters(sender);
     }
 	
 	public GameObject EffectIns{
@@ -2014,8 +2014,8 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                     return;
                 }
             }
-            GameObject preloadedEffect2 = utiles.findChildByName(preloadedEffect, effect, false);
-            if (preloadedEffect2 == null)
+            GameObject effectObj = utiles.findChildByName(preloadedEffect, effect, false);
+            if (effectObj == null)
             {
                 Debug.LogError("Can not find effect object : + " + effect);
                 return;
@@ -2024,7 +2024,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
             {
                 Destroy(effectIns);
             }
-            effectIns = (GameObject)Instantiate(preloadedEffect2);
+            effectIns = (GameObject)Instantiate(effectObj);
             effectIns.SetActive(true);
             effectIns.transform.position = nextCone.transform.position;
             pickableObject c = nextCone.GetComponent<pickableObject>();
@@ -2198,17 +2198,17 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                    		 PhotonNetwork.room.customProperties["sessionIsBlocked"] = false;
                 	}
                 	if(!(bool)PhotonNetwork.room.customProperties["sessionIsBlocked"]){
-                		ExitGames.Client.Photon.Hashtable props2 = new ExitGames.Client.Photon.Hashtable();
-                			props2["sessionIsBlocked"] = true;
+                		ExitGames.Client.Photon.Hashtable roomProps = new ExitGames.Client.Photon.Hashtable();
+                			roomProps["sessionIsBlocked"] = true;
                 			roomStopped = true;
-                			PhotonNetwork.room.SetCustomProperties(props2, NetworkLobby.UseWebRooms);
+                			PhotonNetwork.room.SetCustomProperties(roomProps, NetworkLobby.UseWebRooms);
                 	}
                 }
 
             }
             else
             {
-                if (lastTimrLeft != gameTime)
+                if (lastTimeLeft != gameTime)
                 {
                     lastTimeLeftChange = Time.realtimeSinceStartup;
                 }
@@ -2228,7 +2228,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
         }
     }
 
-    private void checkForTowMaster(PhotonPlayer sender)
+    private void checkForTwoMasters(PhotonPlayer sender)
     {
         if (PhotonNetwork.isMasterClient)
         {
@@ -2277,7 +2277,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
 		if(!PhotonNetwork.isMasterClient){
         	gameTime = tLeft;
 		}
-        checkForTowMaster(sender);
+        checkForTwoMasters(sender);
     }
 
     private void fillTimeLabel(float tLeft)
@@ -2355,9 +2355,9 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
             gui.showGUI(false);
         }
 
-        PlayMakerProxy proxyProt = FindObjectOfType<PlayMakerProxy>();
-        if (proxyProt != null)
-            proxyProt.enabled = false;
+        PlayMakerProxy proxy = FindObjectOfType<PlayMakerProxy>();
+        if (proxy != null)
+            proxy.enabled = false;
 
         try{
             switchToWinnerCam();
@@ -2520,9 +2520,9 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
     
 
     void destroyAllCones(){
-        UnityEngine.Object[] pos = FindObjectsOfType(typeof(pickableObject));
-        for(int x=0;x<pos.Length;x++){
-            Destroy(pos[x]);
+        UnityEngine.Object[] cones = FindObjectsOfType(typeof(pickableObject));
+        for(int x=0;x<cones.Length;x++){
+            Destroy(cones[x]);
         }
     }
 
@@ -2685,7 +2685,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
             yield break;
         }
         
-        (prefab).GetPhotonView().viewID = viewID;
+        prefab.GetPhotonView().viewID = viewID;
 
         GameObject go = Instantiate(prefab, pos, rot) as GameObject;
 
@@ -2794,7 +2794,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
             Debug.LogError("Can not load " + prefabName);
             return;
         }
-        (prefab).GetPhotonView().viewID = viewID;
+        prefab.GetPhotonView().viewID = viewID;
         GameObject go = Instantiate(prefab, pos, rot) as GameObject;
         go.GetPhotonView().viewID = viewID;
         go.AddComponent<FlameCreator>();
@@ -2814,8 +2814,8 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
             yield return null;
         }
 
-        Supplysupport supplyButton = PlayerCar.GetComponent<Supplysupport>();
-        if (supplyButton == null)
+        Supplysupport supplySupport = PlayerCar.GetComponent<Supplysupport>();
+        if (supplySupport == null)
         {
             RelayGUIInput.instance.supplyButton.SetActive(false);
             yield break;

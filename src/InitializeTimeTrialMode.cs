@@ -857,8 +857,8 @@ public class InitializeTimeTrialMode : MonoBehaviour {
 			// side hit and triggers a fire drift.
 			if (speedo != null && speedo.speed > 40) {
 				// collect side of cone, make a fire drift
-				string xCast = calculateAngle(player.lastConeTransform, player.transform);
-				if (xCast == "Side") {
+				string hitSide = calculateAngle(player.lastConeTransform, player.transform);
+				if (hitSide == "Side") {
 					player.gameObject.SendMessage("fireToggle", SendMessageOptions.DontRequireReceiver);
 					GameData.FireDrift();
 				}
@@ -930,8 +930,8 @@ public class InitializeTimeTrialMode : MonoBehaviour {
 			AttachSpeedo speedo = player.gameObject.GetComponent<AttachSpeedo>();
 			if (speedo != null && speedo.speed > 40) {
 				// collect side of cone, make a fire drift
-				string xCast = calculateAngle(player.lastConeTransform, player.transform);
-				if (xCast == "Side") {
+				string hitSide = calculateAngle(player.lastConeTransform, player.transform);
+				if (hitSide == "Side") {
 					player.gameObject.SendMessage("fireToggle", SendMessageOptions.DontRequireReceiver);
 					GameData.FireDrift();
 				}
