@@ -333,8 +333,6 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
     {
         updateRoomPlayersIDs();
         StartCoroutine(_OnPhotonPlayerConnected(player));
-        List<PhotonPlayer> playersList = new List<PhotonPlayer>(PhotonNetwork.playerList);
-        playersList.Add(player);
 
         if (PhotonNetwork.isMasterClient)
         {
@@ -972,7 +970,6 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
 
         mins = (int)totalTime / 60;
         secs = (int)totalTime % 60;
-        frac = (int)(totalTime * 100) % 100;
         totalTimeLabel.text = mins.ToString() + ":" + secs;
         totalTimeLabel.gameObject.SetActiveRecursively(false);
 
@@ -1331,8 +1328,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
          Vector3 pointOnMesh = getRandomConePos();
          Vector3 pointOnMeshNormal = coneSpawnPoint.up;
         if (ConeLocator.instance != null){
-            bool foundPoint = false;
-            foundPoint = ConeLocator.instance.GetPointOnMesh(ref  pointOnMesh, ref pointOnMeshNormal);
+            ConeLocator.instance.GetPointOnMesh(ref pointOnMesh, ref pointOnMeshNormal);
             pointOnMesh.y += 0.075f;
 
         }
@@ -1496,10 +1492,6 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
         if (netLobby == null)
         {
             netLobby = NetworkLobby.Instance;  
-        }
-        NetworkRigidbody[] allCars = null;
-        if(NetworkLobby.IsMultiplayer()){
-            allCars = FindObjectsOfType(typeof(NetworkRigidbody)) as NetworkRigidbody[];      
         }
         List<PhotonPlayer> sortedRoomCars = netLobby.GetRanking();
         Dictionary<string, List<RankBoard.RankedPlayer>> data = new Dictionary<string, List<RankBoard.RankedPlayer>>();
@@ -1767,8 +1759,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                 Vector3 pointOnMeshNormal = coneSpawnPoint.up;
                 if (ConeLocator.instance != null)
                 {
-                    bool foundPoint = false;
-                    foundPoint = ConeLocator.instance.GetPointOnMesh(ref pointOnMesh, ref pointOnMeshNormal);
+                    ConeLocator.instance.GetPointOnMesh(ref pointOnMesh, ref pointOnMeshNormal);
                     pointOnMesh.y += 0.075f;
                 }
                 photonView.RPC("SpawnConeMP", PhotonTargets.AllBuffered, pointOnMesh, pointOnMeshNormal);
@@ -2284,7 +2275,6 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
     {
         int mins = (int)tLeft / 60;
         int secs = (int)tLeft % 60;
-        int frac = (int)(tLeft * 100) % 100;
 
         string leftcolor = "[FFFFFF]";
         if(tLeft <= 5){
@@ -2625,8 +2615,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                     Vector3 pointOnMeshNormal = coneSpawnPoint.up;
                     if (ConeLocator.instance != null)
                     {
-                        bool foundPoint = false;
-                        foundPoint = ConeLocator.instance.GetPointOnMesh(ref pointOnMesh, ref pointOnMeshNormal);
+                        ConeLocator.instance.GetPointOnMesh(ref pointOnMesh, ref pointOnMeshNormal);
                         pointOnMesh.y += 0.075f;
 
                     }
@@ -2638,8 +2627,7 @@ public class InitializeMultiplayerTimeTrialMode : Photon.MonoBehaviour
                     Vector3 pointOnMeshNormal = coneSpawnPoint.up;
                     if (ConeLocator.instance != null)
                     {
-                        bool foundPoint = false;
-                        foundPoint = ConeLocator.instance.GetPointOnMesh(ref pointOnMesh, ref pointOnMeshNormal);
+                        ConeLocator.instance.GetPointOnMesh(ref pointOnMesh, ref pointOnMeshNormal);
                         pointOnMesh.y += 0.075f;
 
                     }

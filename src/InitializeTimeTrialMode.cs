@@ -675,7 +675,6 @@ public class InitializeTimeTrialMode : MonoBehaviour {
         totalTime = 0;
         int totalMin = (int)totalTime / 60;
         int totalSec = (int)totalTime % 60;
-        int totalMil = (int)(totalTime * 100) % 100;
         totalTimeLabel.text = "Total time: " + totalMin + ":" + totalSec;
         totalTimeLabel.gameObject.SetActiveRecursively(false);
 		gameOverLabel.gameObject.SetActive(false);
@@ -1002,7 +1001,7 @@ public class InitializeTimeTrialMode : MonoBehaviour {
                 
 		if (ConeLocator.instance != null)
 		{
-			bool bFound = ConeLocator.instance.GetPointOnMesh(ref pointOnMesh, ref pointOnMeshNormal);
+			ConeLocator.instance.GetPointOnMesh(ref pointOnMesh, ref pointOnMeshNormal);
 			// raise 7.5 cm to prevent interfere the ground
 			pointOnMesh.y += 0.075f;
 		}
@@ -1319,7 +1318,6 @@ public class InitializeTimeTrialMode : MonoBehaviour {
         // game time's float error from taking a second off.
         int totalMin = (int)(totalTime + 0.5f) / 60;
         int totalSec = (int)(totalTime + 0.5f) % 60;
-        int totalMilsec = (int)(totalTime * 100) % 100;
         totalTimeLabel.text = totalMin + ":" + totalSec;
         totalTimeLabel.gameObject.SetActiveRecursively(true);
         continueButton.gameObject.SetActiveRecursively(true);
