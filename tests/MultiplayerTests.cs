@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The multiplayer twin's jobs, one test each, through the example's level and room.</summary>
+/// <summary>What the multiplayer mode does, one test each, through the example's level and room.</summary>
 public class MultiplayerTests
 {
 	[Fact]

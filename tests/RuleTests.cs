@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>The rules the jobs rest on.</summary>
+/// <summary>The rules both modes rest on.</summary>
 public class RuleTests
 {
 	[Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The time trial's jobs, one test each, through the example's level.</summary>
+/// <summary>What the time trial does, one test each, through the example's level.</summary>
 public class TimeTrialTests
 {
 	[Fact]
